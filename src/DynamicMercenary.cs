@@ -77,8 +77,8 @@ namespace DynamicMercenary
                     x => x.MatchCallOrCallvirt<Vector3>("get_zero"),
                     x => x.MatchStfld<RoR2.CharacterMotor>("velocity")
                     );
-                // Labels that targeted the removed ldarg.0 are captured first and re-marked on the
-                // following instruction afterwards, so branches into that spot still land on valid
+                // The first label that targeted the removed ldarg.0 is captured here and re-marked
+                // on the following instruction afterwards, so a branch to it still lands on valid
                 // code.
                 var labels = c.IncomingLabels.GetEnumerator();
                 
